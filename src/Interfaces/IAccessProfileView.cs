@@ -1,0 +1,8 @@
+namespace Controllers.Interfaces
+{
+    public interface IAccessProfileView : IAppView
+    {
+        void Clear();
+        void SetController(AccessProfilesController controller);
+    }
+}

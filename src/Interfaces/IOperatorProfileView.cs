@@ -1,0 +1,8 @@
+namespace Controllers.Interfaces
+{
+    public interface IOperatorProfileView : IAppView
+    {
+        void Clear();
+        void SetController(OperatorProfilesController controller);
+    }
+}

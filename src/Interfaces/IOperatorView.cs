@@ -1,0 +1,10 @@
+using Controllers.DataControllers;
+
+namespace Controllers.Interfaces
+{
+    public interface IOperatorView : IAppView
+    {
+        void Clear();
+        void SetController(OperatorsController controller);
+    }
+}

@@ -1,0 +1,9 @@
+namespace Controllers.Interfaces
+{
+    public interface IPersonView : IAppView
+    {
+        void Clear();
+        void SetController(PeopleController controller);
+        void LoadBaseView();
+    }
+}
