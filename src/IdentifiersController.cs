@@ -5,7 +5,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Data.Entity;
 using Controllers.Interfaces;
-using Controllers.Templates;
 using System.Windows.Forms;
 
 

@@ -25,6 +25,12 @@ namespace Controllers
 		private TB_PESSOA _SelectedData;
 		private bool _editEmployee;
 
+		public PeopleController(IPersonView view, decimal CO_PESSOA) : base(CO_PESSOA)
+		{
+			_View = view;
+			_View.SetController(this);
+		}
+
 		public List<decimal> DataList
 		{
 			get { return _DataList; }

@@ -117,6 +117,11 @@ namespace Controllers
             return list.Count;
         }
 
+        private IQueryable<TB_LOCALIDADE> GetPlaces()
+        {
+            return db.Execute(db.TB_LOCALIDADE);
+        }
+
         public void SelectData(TB_LOCALIDADE data)
         {
             // A fresh context per selection makes the entity below come from the database, not
