@@ -37,6 +37,8 @@ namespace Controllers
 
         private EscapeRoutesController escapeRouteController;
 
+        private ReportsController reportsController;
+
         public AppController(IAppForm form, List<IAppView> views, decimal CO_PESSOA_LOGADA)
         {
             _ActiveForm = form;
@@ -118,6 +120,11 @@ namespace Controllers
             {
                 escapeRouteController = new EscapeRoutesController(escapeRouteView, CO_PESSOA_LOGADA);
             }
+
+            foreach (IReportsView reportsView in _ViewsList.OfType<IReportsView>())
+            {
+                reportsController = new ReportsController(CO_PESSOA_LOGADA, reportsView);
+            }
         }
 
         /// <summary>
@@ -125,6 +132,10 @@ namespace Controllers
         /// </summary>
         public void RefreshData()
         {
+            foreach (IAppView view in _ViewsList)
+            {
+                view.RefreshData();
+            }
         }
 
         /// <summary>

@@ -11,7 +11,7 @@ namespace Controllers
 {
     /// <summary>
     /// Controller that supplies reference lists for visit reports; the view is optional and is not
-    /// set by the single-argument constructor.
+    /// set by the single-argument constructor. Given a view, it registers itself with it.
     /// </summary>
     public class ReportsController: DataController
     {
@@ -80,6 +80,7 @@ namespace Controllers
         public ReportsController(decimal cO_PESSOA, IReportsView view) : base(cO_PESSOA)
         {
             _View = view;
+            _View.SetController(this);
         }
         public ReportsController(decimal cO_PESSOA) : base(cO_PESSOA) { }
 
