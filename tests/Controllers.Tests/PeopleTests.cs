@@ -39,6 +39,8 @@ public class PeopleTests
         Assert.True(other.SearchText("2998"));
         Assert.False(other.SearchText("Pedro"));
         Assert.Equal("Maria Souza", other.Get_NO_PESSOA(id));
+        Assert.Equal(id, People().SelectData((int)id).CO_SEQ_PESSOA);
+        Assert.Equal(0m, other.SelectData(0).CO_SEQ_PESSOA);
         Assert.Equal("", other.Get_NO_PESSOA(0));
     }
 }
