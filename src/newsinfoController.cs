@@ -82,7 +82,7 @@ namespace Controllers
         {
             ResultMessages resultMsg = new ResultMessages();
             resultMsg.Message = "";
-            List<newsInfo> list = (List<newsInfo>)Newtonsoft.Json.JavaScriptConvert.DeserializeObject(json, typeof(List<newsInfo>));
+            List<newsInfo> list = (List<newsInfo>)Newtonsoft.Json.JsonConvert.DeserializeObject(json, typeof(List<newsInfo>));
             for (int i = 0; i < list.Count; i++)
             {
                 newsInfo news = list[i];

@@ -29,7 +29,7 @@ namespace Controllers
         {
             ResultMessages resultMsg = new ResultMessages();
             resultMsg.Message = "";
-            List<rolefun> list = (List<rolefun>)Newtonsoft.Json.JavaScriptConvert.DeserializeObject(json, typeof(List<rolefun>));
+            List<rolefun> list = (List<rolefun>)Newtonsoft.Json.JsonConvert.DeserializeObject(json, typeof(List<rolefun>));
             for (int i = 0; i < list.Count; i++)
             {
                 rolefun role = list[i];
@@ -53,7 +53,7 @@ namespace Controllers
         {
             ResultMessages resultMsg = new ResultMessages();
             resultMsg.Message = "";
-            List<rolefun> list = (List<rolefun>)Newtonsoft.Json.JavaScriptConvert.DeserializeObject(json, typeof(List<rolefun>));
+            List<rolefun> list = (List<rolefun>)Newtonsoft.Json.JsonConvert.DeserializeObject(json, typeof(List<rolefun>));
             for (int i = 0; i < list.Count; i++)
             {
                 rolefun role = list[i];
@@ -77,7 +77,7 @@ namespace Controllers
         {
             ResultMessages resultMsg = new ResultMessages();
             resultMsg.Message = "";
-            List<rolefun> list = (List<rolefun>)Newtonsoft.Json.JavaScriptConvert.DeserializeObject(json, typeof(List<rolefun>));
+            List<rolefun> list = (List<rolefun>)Newtonsoft.Json.JsonConvert.DeserializeObject(json, typeof(List<rolefun>));
             for (int i = 0; i < list.Count; i++)
             {
                 rolefun role = list[i];

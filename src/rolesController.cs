@@ -46,7 +46,7 @@ namespace Controllers
         public ActionResult Del_roles(string jsJson)
         {
             ResultMessages resultMsg = new ResultMessages();
-            List<Model.roles> list = (List<roles>)Newtonsoft.Json.JavaScriptConvert.DeserializeObject(jsJson, typeof(List<roles>));
+            List<Model.roles> list = (List<roles>)Newtonsoft.Json.JsonConvert.DeserializeObject(jsJson, typeof(List<roles>));
                 for (int i = 0; i < list.Count; i++)
                 {
                     Model.roles user = list[i];

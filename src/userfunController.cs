@@ -41,7 +41,7 @@ namespace Controllers
         public ActionResult Del_userfun(string jsJson)
         {
             ResultMessages resultMsg = new ResultMessages();
-            List<userfun> list = (List<userfun>)Newtonsoft.Json.JavaScriptConvert.DeserializeObject(jsJson, typeof(List<userfun>));
+            List<userfun> list = (List<userfun>)Newtonsoft.Json.JsonConvert.DeserializeObject(jsJson, typeof(List<userfun>));
             for (int i = 0; i < list.Count; i++)
             {
                 userfun fun = list[i];

@@ -56,7 +56,7 @@ namespace Controllers
         public ActionResult Del_userinfo(string json)
         {
             ResultMessages resultMsg = new ResultMessages();
-            List<userinfo> list = (List<userinfo>)Newtonsoft.Json.JavaScriptConvert.DeserializeObject(json, typeof(List<userinfo>));
+            List<userinfo> list = (List<userinfo>)Newtonsoft.Json.JsonConvert.DeserializeObject(json, typeof(List<userinfo>));
             for (int i = 0; i < list.Count; i++)
             {
                 userinfo user = list[i];

@@ -6,6 +6,10 @@ bash scripts/db.sh ga_test --fresh
 bash scripts/db.sh ga_fresh --fresh
 dotnet build tests/Controllers.Tests -nologo -v q
 bash scripts/serve.sh start stubs/ImageService 8091
-trap 'bash scripts/serve.sh stop 8091' EXIT
+trap 'bash scripts/serve.sh stop 8091; bash scripts/web.sh stop 8093' EXIT
+# The web handlers answer through their host, called with POST as their front end does.
+bash scripts/web.sh 8093 >/dev/null
+curl -s -X POST -d 'userid=admin&password=wrong' http://127.0.0.1:8093/userinfo/Login | grep -q '"Result":false' \
+    || { echo "web handlers: no answer through the host"; exit 1; }
 xvfb-run -a mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
     tests/Controllers.Tests/bin/Debug/net48/Controllers.Tests.dll

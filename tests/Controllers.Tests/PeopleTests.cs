@@ -123,13 +123,13 @@ public class PeopleRulesTests
         PeopleController people = People();
         decimal id = NewPerson(people, "Permissions");
 
-        people.Update_TB_PERMISSAO_ACESSO(new Dictionary<decimal, string> { { 10, "1" }, { 11, "1" } });
-        people.Update_TB_PERMISSAO_ACESSO(new Dictionary<decimal, string> { { 11, "0" }, { 12, "1" } });
+        people.Update_TB_PERMISSAO_ACESSO(new Dictionary<decimal, string> { { -12, "1" }, { -11, "1" } });
+        people.Update_TB_PERMISSAO_ACESSO(new Dictionary<decimal, string> { { -11, "0" }, { -10, "1" } });
         people.Update_TB_PERFIL_ACESSO(new List<decimal> { 1, 2 });
         people.Update_TB_PERFIL_ACESSO(new List<decimal> { 2, 3 });
         using (var db = Db.Open())
         {
-            Assert.Equal(new[] { "10:1", "11:0", "12:1" }, db.TB_PERMISSAO_ACESSO.Where(x => x.CO_PESSOA == id).OrderBy(x => x.CO_LOCALIDADE)
+            Assert.Equal(new[] { "-12:1", "-11:0", "-10:1" }, db.TB_PERMISSAO_ACESSO.Where(x => x.CO_PESSOA == id).OrderBy(x => x.CO_LOCALIDADE)
                 .ToList().Select(x => x.CO_LOCALIDADE + ":" + x.ST_ATIVO));
             Assert.Equal(new[] { "1:0", "2:1", "3:1" }, db.TB_PERFIL_ACESSO.Where(x => x.CO_PESSOA == id).OrderBy(x => x.CO_TIPO_PERFIL)
                 .ToList().Select(x => x.CO_TIPO_PERFIL + ":" + x.ST_ATIVO));

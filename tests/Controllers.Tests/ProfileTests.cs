@@ -33,25 +33,25 @@ public class ProfileTests
         Assert.Same(profiles.SelectedData, front.Shown);
         Assert.True(profiles.SearchText("SHIFT"));
 
-        profiles.AddTo_TB_PERFIL_ACESSO_LOCALIDADE(new TB_PERFIL_ACESSO_LOCALIDADE { CO_TIPO_PERFIL_ACESSO = day, CO_LOCALIDADE = 1, ST_ATIVO = "1" });
-        profiles.AddTo_TB_PERFIL_ACESSO_LOCALIDADE(new TB_PERFIL_ACESSO_LOCALIDADE { CO_TIPO_PERFIL_ACESSO = day, CO_LOCALIDADE = 1, ST_ATIVO = "0" });
-        profiles.Update_TB_PERFIL_ACESSO_LOCALIDADE(new Dictionary<decimal, string> { { 1, "1" }, { 2, "1" } });
+        profiles.AddTo_TB_PERFIL_ACESSO_LOCALIDADE(new TB_PERFIL_ACESSO_LOCALIDADE { CO_TIPO_PERFIL_ACESSO = day, CO_LOCALIDADE = -2, ST_ATIVO = "1" });
+        profiles.AddTo_TB_PERFIL_ACESSO_LOCALIDADE(new TB_PERFIL_ACESSO_LOCALIDADE { CO_TIPO_PERFIL_ACESSO = day, CO_LOCALIDADE = -2, ST_ATIVO = "0" });
+        profiles.Update_TB_PERFIL_ACESSO_LOCALIDADE(new Dictionary<decimal, string> { { -2, "1" }, { -1, "1" } });
         Func<string> links = () =>
         {
             using (var db = Db.Open())
                 return string.Join(" ", db.TB_PERFIL_ACESSO_LOCALIDADE.Where(x => x.CO_TIPO_PERFIL_ACESSO == day).OrderBy(x => x.CO_LOCALIDADE)
                     .ToList().Select(x => x.CO_LOCALIDADE + ":" + x.ST_ATIVO));
         };
-        Assert.Equal("1:1 2:1", links());
+        Assert.Equal("-2:1 -1:1", links());
         profiles.Clear_TB_PERFIL_ACESSO_LOCALIDADE(day);
-        Assert.Equal("1:0 2:0", links());
-        profiles.Update_TB_PERFIL_ACESSO_LOCALIDADE(new Dictionary<decimal, string> { { 2, "1" } });
-        Assert.Equal("1:0 2:1", links());
+        Assert.Equal("-2:0 -1:0", links());
+        profiles.Update_TB_PERFIL_ACESSO_LOCALIDADE(new Dictionary<decimal, string> { { -1, "1" } });
+        Assert.Equal("-2:0 -1:1", links());
 
         Db.Sql(@"INSERT INTO ""TB_PERFIL_ACESSO"" (""CO_TIPO_PERFIL"", ""ST_ATIVO"") VALUES ({0}, '1')", day);
         profiles.SelectData(day);
         profiles.RemoveSelectedData();
-        Assert.Equal("1:0 2:0", links());
+        Assert.Equal("-2:0 -1:0", links());
         using (var db = Db.Open())
         {
             Assert.Equal("0", db.TB_TIPO_PERFIL_ACESSO.Find(day).ST_ATIVO);
@@ -88,26 +88,26 @@ public class ProfileTests
         profiles.AddTo_TB_PERFIL_ACAO(new TB_PERFIL_ACAO { CO_PERFIL = admin, CO_ACAO = 1, ST_ATIVO = "1" });
         profiles.AddTo_TB_PERFIL_ACAO(new TB_PERFIL_ACAO { CO_PERFIL = admin, CO_ACAO = 1, ST_ATIVO = "0" });
         profiles.Update_TB_PERFIL_ACAO(new Dictionary<decimal, string> { { 1, "1" }, { 2, "1" } });
-        profiles.AddTo_TB_PERFIL_LOCALIDADE(new TB_PERFIL_LOCALIDADE { CO_PERFIL = admin, CO_LOCALIDADE = 1, ST_ATIVO = "0" });
-        profiles.Update_TB_PERFIL_LOCALIDADE(new Dictionary<decimal, string> { { 1, "1" }, { 2, "1" } });
+        profiles.AddTo_TB_PERFIL_LOCALIDADE(new TB_PERFIL_LOCALIDADE { CO_PERFIL = admin, CO_LOCALIDADE = -2, ST_ATIVO = "0" });
+        profiles.Update_TB_PERFIL_LOCALIDADE(new Dictionary<decimal, string> { { -2, "1" }, { -1, "1" } });
         Func<string> links = () =>
         {
             using (var db = Db.Open())
                 return string.Join(" ", db.TB_PERFIL_ACAO.Where(x => x.CO_PERFIL == admin).OrderBy(x => x.CO_ACAO).ToList().Select(x => "a" + x.CO_ACAO + ":" + x.ST_ATIVO)
                     .Concat(db.TB_PERFIL_LOCALIDADE.Where(x => x.CO_PERFIL == admin).OrderBy(x => x.CO_LOCALIDADE).ToList().Select(x => "l" + x.CO_LOCALIDADE + ":" + x.ST_ATIVO)));
         };
-        Assert.Equal("a1:1 a2:1 l1:1 l2:1", links());
+        Assert.Equal("a1:1 a2:1 l-2:1 l-1:1", links());
         profiles.Clear_TB_PERFIL_ACAO(admin);
         profiles.Clear_TB_PERFIL_LOCALIDADE(admin);
-        Assert.Equal("a1:0 a2:0 l1:0 l2:0", links());
+        Assert.Equal("a1:0 a2:0 l-2:0 l-1:0", links());
         profiles.Update_TB_PERFIL_ACAO(new Dictionary<decimal, string> { { 2, "1" } });
-        profiles.Update_TB_PERFIL_LOCALIDADE(new Dictionary<decimal, string> { { 1, "1" } });
-        Assert.Equal("a1:0 a2:1 l1:1 l2:0", links());
+        profiles.Update_TB_PERFIL_LOCALIDADE(new Dictionary<decimal, string> { { -2, "1" } });
+        Assert.Equal("a1:0 a2:1 l-2:1 l-1:0", links());
 
         Db.Sql(@"INSERT INTO ""TB_PERFIL_OPERADOR"" (""CO_PERFIL"", ""CO_OPERADOR"", ""ST_ATIVO"") VALUES ({0}, -1, '1')", admin);
         profiles.SelectData(admin);
         profiles.RemoveSelectedData();
-        Assert.Equal("a1:0 a2:0 l1:0 l2:0", links());
+        Assert.Equal("a1:0 a2:0 l-2:0 l-1:0", links());
         using (var db = Db.Open())
         {
             Assert.Equal("0", db.TB_PERFIL.Find(admin).ST_ATIVO);
