@@ -9,4 +9,4 @@ sql() { runuser -u postgres -- psql -v ON_ERROR_STOP=1 -qAt -c "$1"; }
 [ "$(sql "SELECT 1 FROM pg_roles WHERE rolname = 'ga'")" = 1 ] || sql "CREATE ROLE ga LOGIN PASSWORD 'ga'"
 [ "$2" = --fresh ] && sql "DROP DATABASE IF EXISTS $db"
 [ "$(sql "SELECT 1 FROM pg_database WHERE datname = '$db'")" = 1 ] || sql "CREATE DATABASE $db OWNER ga"
-runuser -u postgres -- psql -v ON_ERROR_STOP=1 -q -d "$db" -c "SET ROLE ga" -f "$(dirname "$0")/../src/BLL/schema.sql"
+PGOPTIONS=--client-min-messages=warning runuser -u postgres -- psql -v ON_ERROR_STOP=1 -q -d "$db" -c "SET ROLE ga" -f "$(dirname "$0")/../src/BLL/schema.sql"
