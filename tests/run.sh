@@ -11,5 +11,12 @@ trap 'bash scripts/serve.sh stop 8091; bash scripts/web.sh stop 8093' EXIT
 bash scripts/web.sh 8093 >/dev/null
 curl -s -X POST -d 'userid=admin&password=wrong' http://127.0.0.1:8093/userinfo/Login | grep -q '"Result":false' \
     || { echo "web handlers: no answer through the host"; exit 1; }
+out=$(mktemp)
+status=0
 xvfb-run -a mono "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
-    tests/Controllers.Tests/bin/Debug/net48/Controllers.Tests.dll
+    tests/Controllers.Tests/bin/Debug/net48/Controllers.Tests.dll > "$out" 2>&1 || status=$?
+cat "$out"
+sed -nE 's/.*Total: ([0-9]+), Errors: ([0-9]+), Failed: ([0-9]+), Skipped: ([0-9]+).*/\1 \2 \3 \4/p' "$out" \
+    | { read -r total errors failed skipped; echo "$((total - errors - failed - skipped)) passed, $((errors + failed)) failed"; }
+rm -f "$out"
+exit $status

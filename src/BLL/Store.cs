@@ -33,20 +33,9 @@ namespace BLL
         /// <summary>The rows of T's table that match a condition, which names its values @p0, @p1...</summary>
         public static List<T> Query<T>(string condition, params object[] values) where T : new()
         {
-            return Select<T>("SELECT * FROM " + Table<T>() + " WHERE " + condition, values);
-        }
-
-        public static int Count<T>(string condition, params object[] values)
-        {
-            using (NpgsqlConnection connection = Open())
-                return Convert.ToInt32(Command(connection, "SELECT count(*) FROM " + Table<T>() + " WHERE " + condition, values).ExecuteScalar());
-        }
-
-        static List<T> Select<T>(string sql, params object[] values) where T : new()
-        {
             var rows = new List<T>();
             using (NpgsqlConnection connection = Open())
-            using (NpgsqlDataReader reader = Command(connection, sql, values).ExecuteReader())
+            using (NpgsqlDataReader reader = Command(connection, "SELECT * FROM " + Table<T>() + " WHERE " + condition, values).ExecuteReader())
                 while (reader.Read())
                 {
                     var row = new T();
@@ -58,7 +47,13 @@ namespace BLL
             return rows;
         }
 
-        public static int Execute(string sql, params object[] values)
+        public static int Count<T>(string condition, params object[] values)
+        {
+            using (NpgsqlConnection connection = Open())
+                return Convert.ToInt32(Command(connection, "SELECT count(*) FROM " + Table<T>() + " WHERE " + condition, values).ExecuteScalar());
+        }
+
+        static int Execute(string sql, params object[] values)
         {
             using (NpgsqlConnection connection = Open())
                 return Command(connection, sql, values).ExecuteNonQuery();

@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.Entity.Core.Common.CommandTrees;
+using System.Data.Entity.Core.Common.CommandTrees.ExpressionBuilder;
 using System.Data.Entity.Core.Metadata.Edm;
 using System.Globalization;
 using System.Linq;
@@ -243,11 +244,14 @@ namespace PgEF6
                     scope = Source(distinct.Argument, out from);
                     return "SELECT DISTINCT " + Columns(scope) + " FROM " + from;
                 case DbJoinExpression join:
-                    return Join(join);
+                    return Pair(join.Left, join.Right, join.ExpressionKind == DbExpressionKind.LeftOuterJoin ? " LEFT JOIN "
+                        : join.ExpressionKind == DbExpressionKind.FullOuterJoin ? " FULL JOIN " : " INNER JOIN ", join.JoinCondition);
                 case DbCrossJoinExpression cross:
                     return CrossJoin(cross);
+                case DbApplyExpression apply when apply.ExpressionKind == DbExpressionKind.OuterApply:
+                    return Pair(apply.Input, apply.Apply, " LEFT JOIN LATERAL ", DbExpressionBuilder.True);
                 case DbApplyExpression apply:
-                    return Apply(apply);
+                    return Pair(apply.Input, apply.Apply, " CROSS JOIN LATERAL ", null);
                 case DbGroupByExpression group:
                     return GroupBy(group);
                 case DbUnionAllExpression union:
@@ -272,14 +276,14 @@ namespace PgEF6
             return " ORDER BY " + string.Join(", ", keys.Select(k => Scalar(k.Expression) + (k.Ascending ? " ASC NULLS FIRST" : " DESC NULLS LAST")));
         }
 
-        string Join(DbJoinExpression join)
+        /// <summary>Two bound inputs side by side: a join on a condition, or a lateral join for an apply.</summary>
+        string Pair(DbExpressionBinding left, DbExpressionBinding right, string kind, DbExpression condition)
         {
-            string left, right;
-            Scope l = Bind(join.Left, out left);
-            Scope r = Bind(join.Right, out right);
-            string kind = join.ExpressionKind == DbExpressionKind.LeftOuterJoin ? " LEFT JOIN "
-                : join.ExpressionKind == DbExpressionKind.FullOuterJoin ? " FULL JOIN " : " INNER JOIN ";
-            string sql = "SELECT " + Columns(Qualified(l).Concat(Qualified(r))) + " FROM " + left + kind + right + " ON " + Scalar(join.JoinCondition);
+            string leftFrom, rightFrom;
+            Scope l = Bind(left, out leftFrom);
+            Scope r = Bind(right, out rightFrom);
+            string sql = "SELECT " + Columns(Qualified(l).Concat(Qualified(r))) + " FROM " + leftFrom + kind + rightFrom
+                + (condition == null ? "" : " ON " + Scalar(condition));
             Pop(2);
             return sql;
         }
@@ -296,18 +300,6 @@ namespace PgEF6
             }
             Pop(cross.Inputs.Count);
             return "SELECT " + Columns(columns) + " FROM " + string.Join(" CROSS JOIN ", froms);
-        }
-
-        string Apply(DbApplyExpression apply)
-        {
-            string left, right;
-            Scope l = Bind(apply.Input, out left);
-            Scope r = Bind(apply.Apply, out right);
-            string kind = apply.ExpressionKind == DbExpressionKind.OuterApply ? " LEFT JOIN LATERAL " : " CROSS JOIN LATERAL ";
-            string sql = "SELECT " + Columns(Qualified(l).Concat(Qualified(r))) + " FROM " + left + kind + right
-                + (apply.ExpressionKind == DbExpressionKind.OuterApply ? " ON TRUE" : "");
-            Pop(2);
-            return sql;
         }
 
         string GroupBy(DbGroupByExpression group)

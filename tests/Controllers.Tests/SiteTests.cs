@@ -40,6 +40,8 @@ public class SiteTests
         Assert.Equal("0", places.SelectedData.ST_ATUALIZADO);
         Assert.Equal(4m, places.SelectedData.CO_PESSOA_CADASTRO);
         Assert.True(places.SearchText("ENTRANCE"));
+        Assert.Equal(hall, front.Get<PerimeterController>().Get_TB_LOCALIDADE_ITEMS()["Hall " + token]);
+        Assert.Equal(room, front.Get<HardwareController>().Get_TB_LOCALIDADE_ITEMS()["Room " + token]);
         Assert.False(places.SearchText("room"));
 
         places.RemoveSelectedData();
@@ -80,6 +82,7 @@ public class SiteTests
         Assert.Equal("1", perimeters.SelectedData.ST_ANTI_PASSBACK);
         Assert.True(perimeters.SearchText("north"));
         Assert.Equal(north, perimeters.Get_TB_PERIMETRO_ITEMS()["North " + token]);
+        Assert.Equal(north, front.Get<PlacesController>().Get_TB_PERIMETRO()["North " + token]);
         Assert.True(perimeters.Verify_NO_PERIMETRO("North " + token));
         Assert.False(perimeters.Verify_NO_PERIMETRO("South " + token));
 
