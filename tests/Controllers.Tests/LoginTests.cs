@@ -24,6 +24,9 @@ public class LoginTests
         Assert.Equal(people.SelectedData.CO_SEQ_PESSOA, person);
         Assert.True(logIn.ValidatePassword(op.Value, "secret"));
         Assert.False(logIn.ValidatePassword(op.Value, "Secret"));
+        // The stored hash is compared whatever the case of its hex digits.
+        Db.Sql(@"UPDATE ""TB_OPERADOR"" SET ""DS_SENHA"" = upper(""DS_SENHA"") WHERE ""CO_SEQ_OPERADOR"" = {0}", op.Value);
+        Assert.True(new LogInController(0).ValidatePassword(op.Value, "secret"));
         Assert.Null(logIn.ValidateUser("nobody " + login, out name, out person));
         Assert.Null(name);
         Assert.Null(person);
