@@ -32,7 +32,7 @@ public class OfficeTests
     {
         Front front = Start();
         var operators = front.Get<OperatorsController>();
-        string token = Guid.NewGuid().ToString("N").Substring(0, 8);
+        string token = Unique.Token();
         decimal person = Person("Person " + token, p => p.CO_CARGO = 5);
         operators.AddData(new TB_OPERADOR { NO_LOGIN = "a" + token, DS_SENHA = "one", ST_ATIVO = "1", CO_PESSOA = person });
         decimal first = operators.SelectedData.CO_SEQ_OPERADOR;
@@ -76,7 +76,7 @@ public class OfficeTests
     {
         Front front = Start();
         var companies = front.Get<CompaniesController>();
-        string token = Guid.NewGuid().ToString("N").Substring(0, 8);
+        string token = Unique.Token();
         decimal boss = Person("Boss " + token, p => { p.NU_TELEFONE_CELULAR = "99"; p.DS_EMAIL_PROFISSIONAL = "boss@acme"; });
         companies.AddData(new TB_EMPRESA { NO_EMPRESA = "Sul Acme " + token, NU_TELEFONE = "61 3333", ST_ATIVO = "1" });
         decimal acme = companies.SelectedData.CO_SEQ_EMPRESA;
@@ -120,7 +120,7 @@ public class OfficeTests
     {
         Front front = Start();
         var jobs = front.Get<JobPositionsController>();
-        string token = Guid.NewGuid().ToString("N").Substring(0, 8);
+        string token = Unique.Token();
         jobs.AddData(new TB_CARGO { NO_CARGO = "Guard " + token, DS_CARGO = "Night", ST_ATIVO = "1" });
         decimal guard = jobs.SelectedData.CO_SEQ_CARGO;
         jobs.AddData(new TB_CARGO { NO_CARGO = "Clerk " + token, DS_CARGO = "Day", ST_ATIVO = "1" });
@@ -156,7 +156,7 @@ public class OfficeTests
     {
         Front front = Start();
         var settings = front.Get<SettingsController>();
-        string token = Guid.NewGuid().ToString("N").Substring(0, 8);
+        string token = Unique.Token();
         Db.Sql(@"INSERT INTO ""TB_PARAMETRO"" VALUES (-{0}, {1}), (-{0} - 1, {2});
                  INSERT INTO ""TB_PARAMETRO_MIDDLEWARE"" (""CO_PARAMETRO"", ""VL_PARAMETRO"") VALUES (-{0}, 'on'), (-{0} - 1, {3})",
             DateTime.Now.Ticks % 1000000000, "PORT_" + token, "HOST_" + token, "value " + token);

@@ -18,7 +18,7 @@ public class ProfileTests
     {
         Front front = Start();
         var profiles = front.Get<AccessProfilesController>();
-        string token = Guid.NewGuid().ToString("N").Substring(0, 8);
+        string token = Unique.Token();
         profiles.AddData(new TB_TIPO_PERFIL_ACESSO { DS_TIPO = "Day " + token, ST_ATIVO = "1" });
         decimal day = profiles.SelectedData.CO_SEQ_TIPO_PERFIL;
         profiles.AddData(new TB_TIPO_PERFIL_ACESSO { DS_TIPO = "Night " + token, ST_ATIVO = "1" });
@@ -65,7 +65,7 @@ public class ProfileTests
     {
         Front front = Start();
         var profiles = front.Get<OperatorProfilesController>();
-        string token = Guid.NewGuid().ToString("N").Substring(0, 8);
+        string token = Unique.Token();
         Db.Sql(@"INSERT INTO ""TB_ACAO"" (""DS_ACAO"") VALUES ({0}), ({1})", "b " + token, "a " + token);
         // Places are given profile 1 by default: the profile under test comes second.
         profiles.AddData(new TB_PERFIL { NO_PERFIL = "Guest", DS_PERFIL = "Some " + token, ST_ATIVO = "1" });

@@ -14,14 +14,12 @@ public class SiteTests
         return Front.Start(4);
     }
 
-    static string Token() { return Guid.NewGuid().ToString("N").Substring(0, 8); }
-
     [Fact]
     public void Places_are_added_with_the_default_profile_edited_searched_and_removed()
     {
         Front front = Start();
         var places = front.Get<PlacesController>();
-        string token = Token();
+        string token = Unique.Token();
         places.AddData(new TB_LOCALIDADE { NO_LOCALIDADE = "Hall " + token });
         decimal hall = places.SelectedData.CO_SEQ_LOCALIDADE;
         places.AddData(new TB_LOCALIDADE { NO_LOCALIDADE = "Room " + token, CO_LOCALIDADE_PAI = hall });
@@ -63,7 +61,7 @@ public class SiteTests
     {
         Front front = Start();
         var perimeters = front.Get<PerimeterController>();
-        string token = Token();
+        string token = Unique.Token();
         perimeters.AddData(new TB_PERIMETRO { NO_PERIMETRO = "North " + token });
         decimal north = perimeters.SelectedData.CO_SEQ_PERIMETRO;
         perimeters.AddData(new TB_PERIMETRO { NO_PERIMETRO = "South " + token });
@@ -97,7 +95,7 @@ public class SiteTests
     {
         Front front = Start();
         var devices = front.Get<HardwareController>();
-        string token = Token();
+        string token = Unique.Token();
         long n = DateTime.Now.Ticks % 1000000000;
         Db.Sql(@"INSERT INTO ""TB_MODELO_EQUIPAMENTO"" VALUES (-{0}, {1}, '1');
                  INSERT INTO ""TB_PARAMETRO"" VALUES (-{0}, {2}), (-{0} - 1, {3});
@@ -152,7 +150,7 @@ public class SiteTests
         Front front = Start();
         var devices = front.Get<HardwareController>();
         var routes = front.Get<EscapeRoutesController>();
-        string token = Token();
+        string token = Unique.Token();
         var ids = new List<decimal>();
         foreach (string name in new[] { "Door", "Gate", "Retired", "Extra" })
         {

@@ -92,5 +92,6 @@ public static class MessageBoxes
 public static class Unique
 {
     static int count;
-    public static string Name(string prefix) { return prefix + " " + Guid.NewGuid().ToString("N").Substring(0, 8) + (++count); }
+    public static string Token() { return Guid.NewGuid().ToString("N").Substring(0, 8); }
+    public static string Name(string prefix) { return prefix + " " + Token() + (++count); }
 }

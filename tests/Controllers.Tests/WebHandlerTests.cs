@@ -119,7 +119,7 @@ public class WebHandlerTests
         var web = new WebContext();
         web.Session["username"] = "editor";
         var news = web.Open<newsinfoController>();
-        string token = Guid.NewGuid().ToString("N").Substring(0, 8);
+        string token = Unique.Token();
         for (int i = 1; i <= 3; i++)
             Assert.True(Result(news.Add_newsinfo("{\"newstitle\":\"T" + i + " " + token + "\",\"newscontent\":\"|[|b|]|" + i + "%_|[|/b|]|\",\"classify\":\"c" + token + "\"}")).Result);
 
