@@ -44,8 +44,9 @@ namespace Controllers
 		public bool editEmployee
 		{
 			get { return _editEmployee; }
-			private set
+			set
 			{
+				_editEmployee = value;
 			}
 		}
 

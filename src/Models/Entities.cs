@@ -40,11 +40,11 @@ namespace Models
         public DateTime? DT_CADASTRO { get; set; }
         public virtual TB_TIPO_PESSOA TB_TIPO_PESSOA { get; set; }
         public virtual TB_EMPRESA TB_EMPRESA { get; set; }
-        public virtual ICollection<TB_EMPRESA> TB_EMPRESA1 { get; set; }
-        public virtual ICollection<TB_OPERADOR> TB_OPERADOR { get; set; }
-        public virtual ICollection<TB_PERFIL_ACESSO> TB_PERFIL_ACESSO { get; set; }
-        public virtual ICollection<TB_PERMISSAO_ACESSO> TB_PERMISSAO_ACESSO { get; set; }
-        public virtual ICollection<TB_PESSOA_IDENTIFICADOR> TB_PESSOA_IDENTIFICADOR { get; set; }
+        public virtual ICollection<TB_EMPRESA> TB_EMPRESA1 { get; set; } = new HashSet<TB_EMPRESA>();
+        public virtual ICollection<TB_OPERADOR> TB_OPERADOR { get; set; } = new HashSet<TB_OPERADOR>();
+        public virtual ICollection<TB_PERFIL_ACESSO> TB_PERFIL_ACESSO { get; set; } = new HashSet<TB_PERFIL_ACESSO>();
+        public virtual ICollection<TB_PERMISSAO_ACESSO> TB_PERMISSAO_ACESSO { get; set; } = new HashSet<TB_PERMISSAO_ACESSO>();
+        public virtual ICollection<TB_PESSOA_IDENTIFICADOR> TB_PESSOA_IDENTIFICADOR { get; set; } = new HashSet<TB_PESSOA_IDENTIFICADOR>();
     }
 
     public class TB_TIPO_PESSOA
@@ -64,8 +64,8 @@ namespace Models
         public string ST_ATIVO { get; set; }
         public decimal? CO_PESSOA_CADASTRO { get; set; }
         public DateTime? DT_CADASTRO { get; set; }
-        public virtual ICollection<TB_PESSOA> TB_PESSOA { get; set; }
-        public virtual ICollection<TB_DEPARTAMENTO> TB_DEPARTAMENTO { get; set; }
+        public virtual ICollection<TB_PESSOA> TB_PESSOA { get; set; } = new HashSet<TB_PESSOA>();
+        public virtual ICollection<TB_DEPARTAMENTO> TB_DEPARTAMENTO { get; set; } = new HashSet<TB_DEPARTAMENTO>();
     }
 
     public class TB_DEPARTAMENTO
@@ -86,7 +86,7 @@ namespace Models
         public string ST_ATIVO { get; set; }
         public decimal? CO_PESSOA_CADASTRO { get; set; }
         public DateTime? DT_CADASTRO { get; set; }
-        public virtual ICollection<TB_PESSOA> TB_PESSOA { get; set; }
+        public virtual ICollection<TB_PESSOA> TB_PESSOA { get; set; } = new HashSet<TB_PESSOA>();
     }
 
     public class TB_OPERADOR
@@ -151,7 +151,7 @@ namespace Models
         public DateTime? DT_CADASTRO { get; set; }
         public virtual TB_MODELO_IDENTIFICADOR TB_MODELO_IDENTIFICADOR { get; set; }
         public virtual TB_TIPO_IDENTIFICADOR TB_TIPO_IDENTIFICADOR { get; set; }
-        public virtual ICollection<TB_PESSOA_IDENTIFICADOR> TB_PESSOA_IDENTIFICADOR { get; set; }
+        public virtual ICollection<TB_PESSOA_IDENTIFICADOR> TB_PESSOA_IDENTIFICADOR { get; set; } = new HashSet<TB_PESSOA_IDENTIFICADOR>();
     }
 
     public class TB_MODELO_IDENTIFICADOR
@@ -199,10 +199,10 @@ namespace Models
         public string ST_ATIVO { get; set; }
         public decimal? CO_PESSOA_CADASTRO { get; set; }
         public DateTime? DT_CADASTRO { get; set; }
-        public virtual ICollection<TB_LOCALIDADE> TB_LOCALIDADE1 { get; set; }
-        public virtual ICollection<TB_PERFIL_ACESSO_LOCALIDADE> TB_PERFIL_ACESSO_LOCALIDADE { get; set; }
-        public virtual ICollection<TB_PERFIL_LOCALIDADE> TB_PERFIL_LOCALIDADE { get; set; }
-        public virtual ICollection<TB_PERMISSAO_ACESSO> TB_PERMISSAO_ACESSO { get; set; }
+        public virtual ICollection<TB_LOCALIDADE> TB_LOCALIDADE1 { get; set; } = new HashSet<TB_LOCALIDADE>();
+        public virtual ICollection<TB_PERFIL_ACESSO_LOCALIDADE> TB_PERFIL_ACESSO_LOCALIDADE { get; set; } = new HashSet<TB_PERFIL_ACESSO_LOCALIDADE>();
+        public virtual ICollection<TB_PERFIL_LOCALIDADE> TB_PERFIL_LOCALIDADE { get; set; } = new HashSet<TB_PERFIL_LOCALIDADE>();
+        public virtual ICollection<TB_PERMISSAO_ACESSO> TB_PERMISSAO_ACESSO { get; set; } = new HashSet<TB_PERMISSAO_ACESSO>();
     }
 
     public class TB_PERIMETRO
@@ -234,7 +234,7 @@ namespace Models
         public DateTime? DT_CADASTRO { get; set; }
         public virtual TB_MODELO_EQUIPAMENTO TB_MODELO_EQUIPAMENTO { get; set; }
         public virtual TB_PERIMETRO TB_PERIMETRO { get; set; }
-        public virtual ICollection<TB_PARAMETRO_EQUIPAMENTO> TB_PARAMETRO_EQUIPAMENTO { get; set; }
+        public virtual ICollection<TB_PARAMETRO_EQUIPAMENTO> TB_PARAMETRO_EQUIPAMENTO { get; set; } = new HashSet<TB_PARAMETRO_EQUIPAMENTO>();
     }
 
     public class TB_MODELO_EQUIPAMENTO
@@ -287,7 +287,7 @@ namespace Models
         public string ST_ATIVO { get; set; }
         public decimal? CO_PESSOA_CADASTRO { get; set; }
         public DateTime? DT_CADASTRO { get; set; }
-        public virtual ICollection<TB_ROTA_EQUIPAMENTO> TB_ROTA_EQUIPAMENTO { get; set; }
+        public virtual ICollection<TB_ROTA_EQUIPAMENTO> TB_ROTA_EQUIPAMENTO { get; set; } = new HashSet<TB_ROTA_EQUIPAMENTO>();
     }
 
     public class TB_ROTA_EQUIPAMENTO
@@ -309,8 +309,8 @@ namespace Models
         public string ST_ATIVO { get; set; }
         public decimal? CO_PESSOA_CADASTRO { get; set; }
         public DateTime? DT_CADASTRO { get; set; }
-        public virtual ICollection<TB_PERFIL_ACESSO> TB_PERFIL_ACESSO { get; set; }
-        public virtual ICollection<TB_PERFIL_ACESSO_LOCALIDADE> TB_PERFIL_ACESSO_LOCALIDADE { get; set; }
+        public virtual ICollection<TB_PERFIL_ACESSO> TB_PERFIL_ACESSO { get; set; } = new HashSet<TB_PERFIL_ACESSO>();
+        public virtual ICollection<TB_PERFIL_ACESSO_LOCALIDADE> TB_PERFIL_ACESSO_LOCALIDADE { get; set; } = new HashSet<TB_PERFIL_ACESSO_LOCALIDADE>();
     }
 
     public class TB_PERFIL_ACESSO_LOCALIDADE
@@ -331,9 +331,9 @@ namespace Models
         public string ST_ATIVO { get; set; }
         public decimal? CO_PESSOA_CADASTRO { get; set; }
         public DateTime? DT_CADASTRO { get; set; }
-        public virtual ICollection<TB_PERFIL_ACAO> TB_PERFIL_ACAO { get; set; }
-        public virtual ICollection<TB_PERFIL_LOCALIDADE> TB_PERFIL_LOCALIDADE { get; set; }
-        public virtual ICollection<TB_PERFIL_OPERADOR> TB_PERFIL_OPERADOR { get; set; }
+        public virtual ICollection<TB_PERFIL_ACAO> TB_PERFIL_ACAO { get; set; } = new HashSet<TB_PERFIL_ACAO>();
+        public virtual ICollection<TB_PERFIL_LOCALIDADE> TB_PERFIL_LOCALIDADE { get; set; } = new HashSet<TB_PERFIL_LOCALIDADE>();
+        public virtual ICollection<TB_PERFIL_OPERADOR> TB_PERFIL_OPERADOR { get; set; } = new HashSet<TB_PERFIL_OPERADOR>();
     }
 
     public class TB_ACAO

@@ -84,6 +84,9 @@ public class PeopleRulesTests
 
         // Only visitors can be registered unless an employee is being edited.
         Assert.Equal(new[] { "Visitante" }, people.Get_TB_TIPO_PERFIL_ITEMS().Keys);
+        people.editEmployee = true;
+        using (var db = Db.Open())
+            Assert.Equal(db.TB_TIPO_PESSOA.Select(x => x.DS_TIPO).OrderBy(x => x).ToList(), people.Get_TB_TIPO_PERFIL_ITEMS().Keys.OrderBy(x => x));
         Assert.Equal(new[] { "Compras", "Vendas" }, people.GetDepartmentList(companyId).Keys.OrderBy(k => k));
         Assert.Null(people.GetDepartmentList(0));
         Assert.Null(people.GetDepartmentList(null));

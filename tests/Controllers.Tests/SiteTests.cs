@@ -145,6 +145,32 @@ public class SiteTests
     }
 
     [Fact]
+    public void A_route_just_added_is_given_its_devices()
+    {
+        Front front = Start();
+        var devices = front.Get<HardwareController>();
+        var routes = front.Get<EscapeRoutesController>();
+        string token = Unique.Token();
+        devices.AddData(new TB_EQUIPAMENTO { NO_EQUIPAMENTO = "Door " + token });
+        decimal door = devices.SelectedData.CO_SEQ_EQUIPAMENTO;
+        devices.AddData(new TB_EQUIPAMENTO { NO_EQUIPAMENTO = "Gate " + token });
+        decimal gate = devices.SelectedData.CO_SEQ_EQUIPAMENTO;
+
+        routes.AddData(new TB_ROTA_FUGA { DS_ROTA_FUGA = "Fire " + token, ST_ATIVO = "1" });
+        decimal fire = routes.SelectedData.CO_SEQ_ROTA_FUGA;
+        routes.Update_TB_ROTA_EQUIPAMENTO(new List<TB_ROTA_EQUIPAMENTO> {
+            new TB_ROTA_EQUIPAMENTO { CO_ROTA_FUGA = fire, CO_EQUIPAMENTO = door, ST_MODO_OPERACAO = "3", ST_ATIVO = "1" },
+            new TB_ROTA_EQUIPAMENTO { CO_ROTA_FUGA = fire, CO_EQUIPAMENTO = gate, ST_MODO_OPERACAO = "4", ST_ATIVO = "1" } });
+        // A device just added, with no parameters, can be retired at once.
+        devices.RemoveSelectedData();
+        using (var db = Db.Open())
+        {
+            Assert.Equal(new decimal?[] { door, gate }, db.TB_ROTA_EQUIPAMENTO.Where(x => x.CO_ROTA_FUGA == fire).Select(x => x.CO_EQUIPAMENTO).OrderBy(x => x));
+            Assert.Equal("0", db.TB_EQUIPAMENTO.Find(gate).ST_ATIVO);
+        }
+    }
+
+    [Fact]
     public void Escape_routes_switch_their_devices_to_the_route_mode_and_back()
     {
         Front front = Start();
