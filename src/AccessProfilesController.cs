@@ -73,7 +73,7 @@ namespace Controllers
             GAEntities gAEntities = (GAEntities)db;
             // Copies only the audit, description and status fields into a fresh entity, so the key
             // and any navigation properties on data are never inserted.
-            gAEntities.TB_TIPO_PERFIL_ACESSO.Add(new TB_TIPO_PERFIL_ACESSO()
+            TB_TIPO_PERFIL_ACESSO added = gAEntities.TB_TIPO_PERFIL_ACESSO.Add(new TB_TIPO_PERFIL_ACESSO()
             {
                 CO_PESSOA_CADASTRO = data.CO_PESSOA_CADASTRO,
                 DS_TIPO = data.DS_TIPO,
@@ -82,10 +82,8 @@ namespace Controllers
             });
             db.SaveChanges();
             _View.RefreshData(false);
-            // Picks the active profile with the highest CO_SEQ_TIPO_PERFIL, assuming the new row
-            // got the largest key; throws if no active profile exists, for example when ST_ATIVO
-            // was not "1".
-            SelectedData = db.Execute(((GAEntities)db).TB_TIPO_PERFIL_ACESSO.Where(x => x.ST_ATIVO == "1").OrderByDescending(x=>x.CO_SEQ_TIPO_PERFIL)).First();
+            // The profile just added, with the key the database gave it, becomes the selection.
+            SelectedData = added;
 
         }
         /// <summary>
@@ -139,8 +137,8 @@ namespace Controllers
         public void NextData()
         {
             _SelectedIndex++;
-            // Wraps to the first item after the last; with an empty DataList index 0 is out of
-            // range and throws.
+            // Wraps to the first item after the last; an empty DataList keeps the selection.
+            if (DataList.Count == 0) return;
             if (_SelectedIndex >= DataList.Count)
                 _SelectedIndex = 0;
 
@@ -170,8 +168,8 @@ namespace Controllers
                 {
                     // A detached entity is swapped for the tracked copy found by key, and Reload
                     // then overwrites it with current database values. If Find returns null,
-                    // Reload throws and the exception is only written to the console, so
-                    // _SelectedData becomes null.
+                    // Reload throws, and the exception is written to the console and passed on
+                    // with the selection unchanged.
                     if (((GAEntities)db).Entry(data).State == System.Data.Entity.EntityState.Detached)
                         data = ((GAEntities)db).TB_TIPO_PERFIL_ACESSO.Find((data.CO_SEQ_TIPO_PERFIL));
                     ((GAEntities)db).Entry(data).Reload();
@@ -179,6 +177,7 @@ namespace Controllers
                 catch (Exception e)
                 {
                     System.Console.WriteLine("Uma exceção oucorreu: " + e.Message);
+                    throw;
                 }
                 _SelectedData = data;
             }
@@ -191,10 +190,9 @@ namespace Controllers
         /// <param name="id"></param>
         public override void SelectData(decimal id)
         {
-            // Looks the id up only among the rows loaded by the last GetData; an id outside that
-            // list passes null to SelectData, which then throws on data.CO_SEQ_TIPO_PERFIL.
+            // Looks the id up among the rows loaded by the last GetData, then in the database.
             SelectData(
-                DataList.Find(c => c.CO_SEQ_TIPO_PERFIL.Equals(id)));
+                DataList.Find(c => c.CO_SEQ_TIPO_PERFIL.Equals(id)) ?? ((GAEntities)db).TB_TIPO_PERFIL_ACESSO.Find(id));
         }
         /// <summary>
         /// SearchText

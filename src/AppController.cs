@@ -148,9 +148,9 @@ namespace Controllers
 
         public bool InitializeDataBase()
         {
-            // A separate DataBase instance is used only to run Initialize; it is not kept.
-            DataBase data = new DataBase();
-            return data.Initialize();
+            // A separate DataBase instance is used only to run Initialize; it is disposed after.
+            using (DataBase data = new DataBase())
+                return data.Initialize();
         }
 
         public void SelectViewByName(string name)

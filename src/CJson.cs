@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Reflection;
+using Newtonsoft.Json;
 
 
 public class CJson
@@ -10,7 +11,7 @@ public class CJson
     public string ToJsonString<T>(string jsonName, IList<T> IL)
     {
         StringBuilder Json = new StringBuilder();
-        Json.Append("{" + jsonName + ":[");
+        Json.Append("{\"" + jsonName + "\":[");
         if (IL.Count > 0)
         {
             for (int i = 0; i < IL.Count; i++)
@@ -23,8 +24,8 @@ public class CJson
                 {
                     string colValue="";
                     if(PI[j].GetValue(IL[i], null)!=null)
-                    { colValue = PI[j].GetValue(IL[i], null).ToString().Replace("'", "\"").Replace("\r", "").Replace("\n", "").Replace("\\", "\\\\"); }
-                    Json.Append("'" + PI[j].Name.ToString() + "':'"+ colValue + "'");
+                    { colValue = PI[j].GetValue(IL[i], null).ToString(); }
+                    Json.Append(JsonConvert.ToString(PI[j].Name) + ":" + JsonConvert.ToString(colValue));
                     if (j < PI.Length - 1)
                     {
                         Json.Append(",");

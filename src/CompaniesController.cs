@@ -78,8 +78,8 @@ namespace Controllers
             db.TB_EMPRESA.Add(newData);
             db.SaveChanges();
 
-            // Refresh selected data
-            SelectedData = db.Execute(db.TB_EMPRESA.OrderByDescending(x => x.CO_SEQ_EMPRESA).Where(x => x.ST_ATIVO == "1")).First();
+            // Refresh selected data: the company just added, with the key the database gave it
+            SelectedData = newData;
         }
 
         /// <summary>
@@ -119,9 +119,10 @@ namespace Controllers
             }
             catch (Exception ex)
             {
-                // Failures are only written to the console, so callers cannot tell whether the
-                // update reached the database.
+                // Failures are written to the console and passed on, so callers know that the
+                // update did not reach the database.
                 Console.WriteLine(ex.Message);
+                throw;
             }
         }
 
@@ -130,8 +131,9 @@ namespace Controllers
         /// </summary>
         public void NextData()
         {
-            // Wraps around: with 3 companies the index goes 0, 1, 2, 0. An empty list still throws
-            // on the indexer because 0 is not below a count of 0.
+            // Wraps around: with 3 companies the index goes 0, 1, 2, 0. An empty list has no next
+            // company, so the selection stays as it is.
+            if (DataList.Count == 0) return;
             _SelectedIndex++;
 
             if (_SelectedIndex >= DataList.Count)
@@ -163,17 +165,16 @@ namespace Controllers
                 {
                     // Entities from the old context are detached here, so the row is fetched
                     // again; Find returns null for an unknown key and Reload then throws into the
-                    // catch.
+                    // catch, which passes the failure on and leaves the selection unchanged.
                     if (db.Entry(data).State == System.Data.Entity.EntityState.Detached)
                         data = db.TB_EMPRESA.Find(data.CO_SEQ_EMPRESA);
 
-                    // After an exception, _SelectedData still gets the argument passed in, which
-                    // may hold stale values.
                     db.Entry(data).Reload();
                 }
                 catch (Exception ex)
                 {
                     Console.WriteLine("Uma exceção oucorreu: " + ex.Message);
+                    throw;
                 }
 
                 // Set selected data with reference of Data on the Data List
@@ -190,9 +191,7 @@ namespace Controllers
         /// <param name="id">The Id of the data on the database</param>
         public override void SelectData(decimal id)
         {
-            // Only the loaded DataList is searched; an id outside it passes null to SelectData,
-            // which throws on data.CO_SEQ_EMPRESA.
-            SelectData(DataList.Find(c => c.CO_SEQ_EMPRESA.Equals(id)));
+            SelectData(DataList.Find(c => c.CO_SEQ_EMPRESA.Equals(id)) ?? db.TB_EMPRESA.Find(id));
         }
 
         /// <summary>
@@ -218,12 +217,12 @@ namespace Controllers
             // Convert to upper all strings
             text = text.ToUpper();
 
-            // Matching is a case-insensitive substring test on name and description; a null name
-            // or description throws here.
+            // Matching is a case-insensitive substring test on name and description; a company
+            // without description is matched by its name alone.
             if (company.NO_EMPRESA.ToUpper().Contains(text))
                 return true;
 
-            if (company.DS_EMPRESA.ToUpper().Contains(text))
+            if (company.DS_EMPRESA != null && company.DS_EMPRESA.ToUpper().Contains(text))
                 return true;
 
             return false;
@@ -354,13 +353,16 @@ namespace Controllers
 
             if (CO_PESSOA_RESPONSAVEL.HasValue)
             {
-                // First() throws if the responsible person is inactive or missing, leaving the out
-                // values as empty strings set above.
-                var data = db.Execute(db.TB_PESSOA.Where(x => x.ST_ATIVO == "1" && x.CO_SEQ_PESSOA == CO_PESSOA_RESPONSAVEL.Value)).First();
+                // An inactive or missing responsible person leaves the out values as the empty
+                // strings set above.
+                var data = db.Execute(db.TB_PESSOA.Where(x => x.ST_ATIVO == "1" && x.CO_SEQ_PESSOA == CO_PESSOA_RESPONSAVEL.Value)).FirstOrDefault();
 
-                phone = data.NU_TELEFONE_CELULAR;
-                mail = data.DS_EMAIL_PROFISSIONAL;
-                name = data.NO_PESSOA;
+                if (data != null)
+                {
+                    phone = data.NU_TELEFONE_CELULAR;
+                    mail = data.DS_EMAIL_PROFISSIONAL;
+                    name = data.NO_PESSOA;
+                }
             }
         }
 
@@ -368,7 +370,7 @@ namespace Controllers
         /// Verify if the name is still free on the database
         /// </summary>
         /// <param name="text">Company name</param>
-        /// <returns>True if the name does not exist or the check fails, False if it exists.</returns>
+        /// <returns>True if the name does not exist, False if it exists; a failed check is passed on.</returns>
         public bool VerifyCompanyName(String text)
         {
             try
@@ -382,10 +384,8 @@ namespace Controllers
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                throw;
             }
-
-            // A failed check reports the name as free, so a duplicate name can be accepted.
-            return true;
         }
     }
 }

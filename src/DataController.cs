@@ -169,10 +169,13 @@ namespace Controllers
                 using (MemoryStream ms = new MemoryStream(Convert.FromBase64String(result)))
                 {
                     // Scales the decoded image to 96 by 96; the copy no longer depends on the
-                    // stream, so returning it after the stream is disposed is allowed.
-                    Bitmap img = new Bitmap(new Bitmap(ms), 96, 96);
+                    // stream or the decoded image, so both are disposed and the copy returned.
+                    using (Bitmap decoded = new Bitmap(ms))
+                    {
+                        Bitmap img = new Bitmap(decoded, 96, 96);
 
-                    return img;
+                        return img;
+                    }
                 }
             }
             catch(Exception ex)

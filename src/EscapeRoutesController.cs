@@ -41,7 +41,7 @@ namespace Controllers
 		}
 		public void AddData(TB_ROTA_FUGA data)
 		{
-			db.TB_ROTA_FUGA.Add(new TB_ROTA_FUGA()
+			TB_ROTA_FUGA added = db.TB_ROTA_FUGA.Add(new TB_ROTA_FUGA()
 			{
 				CO_PESSOA_CADASTRO = data.CO_PESSOA_CADASTRO,
 				DS_ROTA_FUGA = data.DS_ROTA_FUGA,
@@ -51,11 +51,8 @@ namespace Controllers
 
 			db.SaveChanges();
 			this._View.RefreshData(false);
-			// Takes the active route with the highest key as the one just added, which assumes no
-			// other active route was saved after it.
-			this.SelectedData = db.Execute(db.TB_ROTA_FUGA
-						 .Where(x => x.ST_ATIVO != "0")
-						 .OrderByDescending(x => x.CO_SEQ_ROTA_FUGA)).First();
+			// The route just added, with the key the database gave it, becomes the selection.
+			this.SelectedData = added;
 		}
 		public void DeleteData()
 		{
@@ -90,7 +87,8 @@ namespace Controllers
 		}
 		public void NextData()
 		{
-			// Wraps to the first item after the last; throws if the list is empty.
+			// Wraps to the first item after the last; an empty list keeps the selection.
+			if (this.DataList.Count == 0) return;
 			if (++_SelectedIndex >= this.DataList.Count)
 				this._SelectedIndex = 0;
 			this.SelectedData = this.DataList[this._SelectedIndex];
@@ -127,6 +125,7 @@ namespace Controllers
 				catch (Exception e)
 				{
 					Console.WriteLine("Uma exceção oucorreu: " + e.Message);
+					throw;
 				}
 
 				this._SelectedData = data;
@@ -135,7 +134,7 @@ namespace Controllers
 		}
 		public override void SelectData(decimal id)
 		{
-			this.SelectData(this.DataList.Find((TB_ROTA_FUGA c) => c.CO_SEQ_ROTA_FUGA.Equals(id)));
+			this.SelectData(this.DataList.Find((TB_ROTA_FUGA c) => c.CO_SEQ_ROTA_FUGA.Equals(id)) ?? db.TB_ROTA_FUGA.Find(id));
 		}
 		public bool SearchText(TB_ROTA_FUGA data, string text)
 		{

@@ -67,7 +67,8 @@ namespace Controllers
         public void NextData()
         {
             // Moves through DataList in a loop: after the last item it goes back to index 0. An
-            // empty list throws here.
+            // empty list keeps the selection.
+            if (DataList.Count == 0) return;
             if (++_SelectedIndex >= DataList.Count)
                 _SelectedIndex = 0;
 
@@ -109,6 +110,7 @@ namespace Controllers
                 catch (Exception ex)
                 {
                     Console.WriteLine("Uma exceção oucorreu: " + ex.Message);
+                    throw;
                 }
 
                 SelectedData = data;
@@ -118,7 +120,7 @@ namespace Controllers
 
         public void SelectData(int id)
         {
-            SelectData(DataList.Find(c => c.CO_SEQ_IDENTIFICADOR.Equals((decimal)id)));
+            SelectData(DataList.Find(c => c.CO_SEQ_IDENTIFICADOR.Equals((decimal)id)) ?? db.TB_IDENTIFICADOR.Find((decimal)id));
         }
 
 
@@ -142,12 +144,12 @@ namespace Controllers
             // Faz a busca comparando todos os parâmetros e campos String.
             text = text.ToUpper();
 
-            // The comparison ignores case because both sides are upper-cased. A null
-            // NU_IDENTIFICADOR or a missing model would throw here.
+            // The comparison ignores case because both sides are upper-cased. A card without a
+            // model is matched by its number alone.
             if (data.NU_IDENTIFICADOR.ToUpper().Contains(text))
                 return true;
 
-            if (data.TB_MODELO_IDENTIFICADOR.NO_MODELO.ToUpper().Contains(text))
+            if (data.TB_MODELO_IDENTIFICADOR != null && data.TB_MODELO_IDENTIFICADOR.NO_MODELO.ToUpper().Contains(text))
                 return true;
 
             return false;
@@ -213,14 +215,16 @@ namespace Controllers
             try
             {
                 // Finds another card with the same number and excludes the selected card itself,
-                // so a record being edited does not match itself. Any error, for example a null
-                // SelectedData, yields null, the same result as no duplicate.
-                var searched = db.TB_IDENTIFICADOR.Where(x => x.NU_IDENTIFICADOR == text && x.CO_SEQ_IDENTIFICADOR != SelectedData.CO_SEQ_IDENTIFICADOR).FirstOrDefault();
+                // so a record being edited does not match itself; with no card selected, every
+                // card counts. An error is passed on, never taken for "no duplicate".
+                decimal selected = SelectedData == null ? 0 : SelectedData.CO_SEQ_IDENTIFICADOR;
+                var searched = db.TB_IDENTIFICADOR.Where(x => x.NU_IDENTIFICADOR == text && x.CO_SEQ_IDENTIFICADOR != selected).FirstOrDefault();
                 return searched;
             }
-            catch
+            catch (Exception ex)
             {
-                return null;
+                Console.WriteLine("Uma exceção oucorreu: " + ex.Message);
+                throw;
             }
 
         }

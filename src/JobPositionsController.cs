@@ -30,18 +30,13 @@ namespace Controllers
         public TB_CARGO SelectedData { get => _SelectedData; }
 
         /// <summary>
-        /// Saves the new position, then selects the newest active row by highest id, assuming it is
-        /// the one just added.
+        /// Saves the new position, then selects it, with the id the database gave it.
         /// </summary>
         public void AddData(TB_CARGO newData)
         {
             db.TB_CARGO.Add(newData);
             db.SaveChanges();
-            _SelectedData = db.Execute<TB_CARGO>(
-                (from x in db.TB_CARGO
-                 where x.ST_ATIVO == "1"
-                 orderby x.CO_SEQ_CARGO descending
-                 select x)).First();
+            _SelectedData = newData;
         }
 
         public void DeleteData() { }
@@ -65,10 +60,11 @@ namespace Controllers
         }
 
         /// <summary>
-        /// Moves to the next listed position, wrapping to the first; an empty list throws.
+        /// Moves to the next listed position, wrapping to the first; an empty list keeps the selection.
         /// </summary>
         public void NextData()
         {
+            if (DataList.Count == 0) return;
             if (++_SelectedIndex >= DataList.Count) _SelectedIndex = 0;
             _SelectedData = DataList[_SelectedIndex];
         }
@@ -76,7 +72,7 @@ namespace Controllers
         /// <summary>
         /// Swaps in a fresh context so the view shows current database values; entities from the
         /// old context become detached. An id of 0 means a new, unsaved position. A reload failure
-        /// is logged and the passed object is kept.
+        /// is logged and passed on, and the selection stays as it was.
         /// </summary>
         public void SelectData(TB_CARGO data)
         {
@@ -100,6 +96,7 @@ namespace Controllers
                 catch (Exception e)
                 {
                     Console.WriteLine("Uma exceção oucorreu: " + e.Message);
+                    throw;
                 }
                 _SelectedData = data;
             }
@@ -107,11 +104,11 @@ namespace Controllers
         }
 
         /// <summary>
-        /// The id must be in the current DataList, or null is passed and reading its id throws.
+        /// Looks in the current DataList first, then in the database.
         /// </summary>
         public override void SelectData(decimal id)
         {
-            SelectData(DataList.Find(c => c.CO_SEQ_CARGO.Equals(id)));
+            SelectData(DataList.Find(c => c.CO_SEQ_CARGO.Equals(id)) ?? db.TB_CARGO.Find(id));
         }
 
         public void ReloadData()
@@ -139,7 +136,7 @@ namespace Controllers
         }
 
         /// <summary>
-        /// Case-insensitive match on name or description; a null NO_CARGO or DS_CARGO throws.
+        /// Case-insensitive match on name or description; a position without description is matched by its name.
         /// </summary>
         public bool SearchText(TB_CARGO company, string text)
         {
@@ -147,7 +144,7 @@ namespace Controllers
 
             text = text.ToUpper();
             if (company.NO_CARGO.ToUpper().Contains(text)) return true;
-            if (company.DS_CARGO.ToUpper().Contains(text)) return true;
+            if (company.DS_CARGO != null && company.DS_CARGO.ToUpper().Contains(text)) return true;
             return false;
         }
 

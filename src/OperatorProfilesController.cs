@@ -57,10 +57,8 @@ namespace Controllers
         {
             this.db.TB_PERFIL.Add(data);
             this.db.SaveChanges();
-            // The new profile is taken to be the active one with the highest CO_SEQ_PERFIL. If the
-            // added row has an ST_ATIVO other than "1", a different profile is selected. If no
-            // profile is active, First throws.
-            this.SelectedData = this.db.Execute(this.db.TB_PERFIL.Where(x => x.ST_ATIVO == "1").OrderByDescending(x => x.CO_SEQ_PERFIL)).First();
+            // The new profile, with the key the database gave it, becomes the selected one.
+            this.SelectedData = data;
             _View.RefreshData(false);
         }
 
@@ -132,6 +130,8 @@ namespace Controllers
         /// </summary>
         public void NextData()
         {
+            // With no results there is no next profile, and the selection stays as it is.
+            if (DataList.Count == 0) return;
             _SelectedIndex++;
 
             // Past the last result the selection wraps around to the first one.
@@ -173,9 +173,10 @@ namespace Controllers
                 }
                 catch (Exception e)
                 {
-                    // Load failures are only written to the console. The passed or found object is
-                    // still selected and shown.
+                    // Load failures are written to the console and passed on; the selection and
+                    // the view keep what they had.
                     Console.WriteLine("Uma exceção oucorreu: " + e.Message);
+                    throw;
                 }
                 _SelectedData = data;
             }
@@ -184,12 +185,11 @@ namespace Controllers
 
 
         /// <summary>
-        /// Only profiles in the last search result can be found. An id outside DataList passes null
-        /// on to SelectData.
+        /// Looks in the last search result first, then in the database.
         /// </summary>
         public override void SelectData(decimal id)
         {
-            SelectData(DataList.Find(c => c.CO_SEQ_PERFIL.Equals(id)));
+            SelectData(DataList.Find(c => c.CO_SEQ_PERFIL.Equals(id)) ?? db.TB_PERFIL.Find(id));
 
         }
 

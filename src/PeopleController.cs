@@ -157,6 +157,7 @@ namespace Controllers
 				catch (Exception e)
 				{
 					Console.WriteLine("Uma exceção ocorreu: " + e.Message);
+					throw;
 				}
 
 				_SelectedData = data;

@@ -94,8 +94,9 @@ namespace Controllers
 
         public void NextData()
         {
-            // Wraps round: with 3 items the index runs 0, 1, 2, 0. An empty list throws on the
-            // indexer.
+            // Wraps round: with 3 items the index runs 0, 1, 2, 0. An empty list keeps the
+            // selection.
+            if (DataList.Count == 0) return;
             if (++_SelectedIndex >= DataList.Count) _SelectedIndex = 0;
             SelectedData = DataList[_SelectedIndex];
         }
@@ -146,9 +147,10 @@ namespace Controllers
                 }
                 catch (Exception ex)
                 {
-                    // A failed lookup or reload is only logged, and the object passed in is still
-                    // selected.
+                    // A failed lookup or reload is logged and passed on; the selection stays as it
+                    // was.
                     Console.WriteLine("Uma exceção oucorreu: " + ex.Message);
+                    throw;
                 }
                 _SelectedData = data;
             }
@@ -168,9 +170,8 @@ namespace Controllers
 
         public override void SelectData(decimal id)
         {
-            // Find returns null for an id not in the current list, and SelectData then throws on
-            // the null.
-            SelectData(DataList.Find(c => c.CO_SEQ_LOCALIDADE.Equals(id)));
+            // An id not in the current list is looked up in the database.
+            SelectData(DataList.Find(c => c.CO_SEQ_LOCALIDADE.Equals(id)) ?? db.TB_LOCALIDADE.Find(id));
         }
 
         public bool SearchText(TB_LOCALIDADE data, string text)
@@ -263,12 +264,8 @@ namespace Controllers
             // Saved first so the store assigns CO_SEQ_LOCALIDADE before the profile link is built.
             db.SaveChanges();
 
-            //Seleciona LOCALIDADE
-            SelectedData = db.Execute(
-                from x in db.TB_LOCALIDADE
-                where x.ST_ATIVO == "1"
-                orderby x.CO_SEQ_LOCALIDADE descending
-                select x).First();
+            //Seleciona LOCALIDADE: a que acaba de ser adicionada, com a chave dada pelo banco
+            SelectedData = data;
 
             //Perfil da Localidade adicionada em LOCALIDADE com perfis padrões
             db.TB_PERFIL_LOCALIDADE.Add(new TB_PERFIL_LOCALIDADE

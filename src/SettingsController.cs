@@ -84,7 +84,8 @@ namespace Controllers
 
         public void NextData()
         {
-            // Wraps to 0 after the last item; an empty list throws on the indexer.
+            // Wraps to 0 after the last item; an empty list keeps the selection.
+            if (DataList.Count == 0) return;
             if (++_SelectedIndex >= DataList.Count) _SelectedIndex = 0;
             SelectedData = DataList[_SelectedIndex];
         }
@@ -132,8 +133,9 @@ namespace Controllers
                 }
                 catch (Exception ex)
                 {
-                    // Failures are only logged; the object passed in is still selected.
+                    // Failures are logged and passed on; the selection stays as it was.
                     Console.WriteLine("Uma exceção oucorreu: " + ex.Message);
+                    throw;
                 }
                 SelectedData = data;
             }
@@ -142,9 +144,8 @@ namespace Controllers
 
         public override void SelectData(decimal id)
         {
-            // Find returns null for an id not in the current list, and SelectData then throws on
-            // the null.
-            SelectData(DataList.Find(c => c.CO_SEQ_PARAMETRO_MD.Equals(id)));
+            // An id not in the current list is looked up in the database.
+            SelectData(DataList.Find(c => c.CO_SEQ_PARAMETRO_MD.Equals(id)) ?? db.TB_PARAMETRO_MIDDLEWARE.Find(id));
         }
 
         public bool SearchText(TB_PARAMETRO_MIDDLEWARE data, string text)

@@ -16,7 +16,7 @@ namespace Controllers
         {
             IList<newsInfo> newsinfo = newsinfoMgr.FindAllByPage_newsinfo(start,limit,fields,query);
             CJson cjon = new CJson();
-            string jsMessage = cjon.ToJsonString<newsInfo>("totalCount:" + newsinfoMgr.GetRecordCount_newsinfo(fields,query) + ",data", newsinfo);
+            string jsMessage = cjon.ToJsonString<newsInfo>("totalCount\":" + newsinfoMgr.GetRecordCount_newsinfo(fields,query) + ",\"data", newsinfo);
             return Content(jsMessage);
 
         }
@@ -34,12 +34,12 @@ namespace Controllers
             JavaScriptSerializer serializer = new JavaScriptSerializer();
             newsInfo news = serializer.Deserialize<newsInfo>(json);
             news.newstime = System.DateTime.Now.ToString();
-            news.newsowner = Session["username"].ToString();
             string con = news.newscontent;
             con = con.Replace("|[|","<").Replace("|]|",">");
             news.newscontent = con;
             try
             {
+                news.newsowner = Session["username"].ToString();
                 newsinfoMgr.Add_newsinfo(news);
                 resultMsg.Message = "添加成功";
                 resultMsg.Result = true;
@@ -88,7 +88,8 @@ namespace Controllers
                 newsInfo news = list[i];
                 try
                 {
-                    newsinfoMgr.Del_newsinfo(news);
+                    if (!newsinfoMgr.Del_newsinfo(news)) throw new InvalidOperationException();
+                    if (i > 0 && !resultMsg.Result) continue; //前面的失败不被覆盖
                     resultMsg.Message = "删除成功";
                     resultMsg.Result = true;
                 }
@@ -112,7 +113,7 @@ namespace Controllers
                 string fn = File.FileName;
                 //得到文件绝对路径
                 string fnPath = Server.MapPath("/UploadFile/");
-                 name = DateTime.Now.ToString("yyyyMMddhhmmss") + (fn.LastIndexOf(".") >= 0 ? fn.Substring(fn.LastIndexOf(".")) : "");
+                 name = DateTime.Now.ToString("yyyyMMddHHmmssfff") + (fn.LastIndexOf(".") >= 0 ? fn.Substring(fn.LastIndexOf(".")) : "");
                 File.SaveAs(fnPath + name);
             }
             Response.Write("{success:'true',fn:'"+name+"'}");

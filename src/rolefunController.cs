@@ -36,6 +36,7 @@ namespace Controllers
                 try
                 {
                     rolefunMgr.Add_rolefun(role);
+                    if (i > 0 && !resultMsg.Result) continue; //前面的失败不被覆盖
                     resultMsg.Message = "授权成功";
                     resultMsg.Result = true;
                 }
@@ -60,6 +61,7 @@ namespace Controllers
                 try
                 {
                     rolefunMgr.Update_rolefun(role);
+                    if (i > 0 && !resultMsg.Result) continue; //前面的失败不被覆盖
                     resultMsg.Message = "修改成功";
                     resultMsg.Result = true;
                 }
@@ -83,7 +85,8 @@ namespace Controllers
                 rolefun role = list[i];
                 try
                 {
-                    rolefunMgr.Del_rolefun(role);
+                    if (!rolefunMgr.Del_rolefun(role)) throw new InvalidOperationException();
+                    if (i > 0 && !resultMsg.Result) continue; //前面的失败不被覆盖
                     resultMsg.Message = "删除成功";
                     resultMsg.Result = true;
                 }

@@ -50,7 +50,7 @@ namespace Controllers
                 for (int i = 0; i < list.Count; i++)
                 {
                     Model.roles user = list[i];
-                    if (rolesMgr.Del_roles(user))
+                    if (rolesMgr.Del_roles(user) && (i == 0 || resultMsg.Result))
                     {
                         resultMsg.Message = "删除成功";
                         resultMsg.Result = true;

@@ -42,13 +42,14 @@ namespace Controllers
         {
             ResultMessages resultMsg = new ResultMessages();
             List<userfun> list = (List<userfun>)Newtonsoft.Json.JsonConvert.DeserializeObject(jsJson, typeof(List<userfun>));
+            bool deleted = true;
             for (int i = 0; i < list.Count; i++)
             {
                 userfun fun = list[i];
-               userfunMgr.Del_userfun(fun);
+               deleted = userfunMgr.Del_userfun(fun) && deleted;
             }
-            resultMsg.Message = "删除成功";
-            resultMsg.Result = true;
+            resultMsg.Message = deleted ? "删除成功" : "删除失败";
+            resultMsg.Result = deleted;
             return Json(resultMsg);
         }
 

@@ -49,6 +49,7 @@ namespace Controllers
         public ActionResult FindAll_userinfo()
         {
             IList<userinfo> users = userinfoMgr.FindAll_userinfo();
+            foreach (userinfo user in users) user.password = null; //密码不发给浏览器
             return Json(users);
         }
         //删除用户
@@ -60,7 +61,7 @@ namespace Controllers
             for (int i = 0; i < list.Count; i++)
             {
                 userinfo user = list[i];
-                if (userinfoMgr.Del_userinfo(user))
+                if (userinfoMgr.Del_userinfo(user) && (i == 0 || resultMsg.Result))
                 {
                     resultMsg.Message = "删除成功";
                     resultMsg.Result = true;
@@ -82,6 +83,7 @@ namespace Controllers
             {
                 resultMsg.Message = "获取用户数据成功";
                 resultMsg.Result = true;
+                user.password = null;
                 resultMsg.Data = user;
             }
             else
@@ -97,6 +99,7 @@ namespace Controllers
         {
             userinfo curUser = userinfoMgr.FindById_userinfo(Session["username"].ToString());
             IList<userinfo> users = new List<userinfo>();
+            if (curUser != null) curUser.password = null;
             users.Add(curUser);
             return Json(users);
         }
@@ -113,8 +116,8 @@ namespace Controllers
             {
 
                 userinfoMgr.Update_userinfo(user);
-                if (user.userid.ToString() == Session["currentUserID"].ToString())
-                    Session["username"] = user.username;
+                if (user.userid == Session["currentUserID"] as string)
+                    Session["username"] = user.userid;
                 resultMsg.Message = "保存成功";
                 resultMsg.Result = true;
             }

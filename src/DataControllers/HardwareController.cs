@@ -61,13 +61,8 @@ namespace Controllers.DataControllers
             db.SaveChanges();
             try
             {
-                // Takes the active device with the highest key as the one just added, which holds
-                // only while keys grow with each insert. If no row is found, First throws and the
-                // selection keeps its old value.
-                SelectedData =   (from x in db.TB_EQUIPAMENTO
-                                where x.ST_ATIVO == "1"
-                                orderby x.CO_SEQ_EQUIPAMENTO descending
-                                select x).First();
+                // The device just added, with the key the database gave it, becomes the selection.
+                SelectedData = data;
             }
             catch (Exception e)
             {
@@ -171,10 +166,11 @@ namespace Controllers.DataControllers
 
         /// <summary>
         /// _SelectedIndex starts at -1, so the first call selects item 0, and the index wraps to 0
-        /// after the last item. DataList must hold at least one item.
+        /// after the last item. An empty DataList keeps the selection.
         /// </summary>
         public void NextData()
         {
+            if (DataList.Count == 0) return;
             if (++_SelectedIndex >= DataList.Count)
                 _SelectedIndex = 0;
 
@@ -212,9 +208,10 @@ namespace Controllers.DataControllers
                 }
                 catch(Exception e)
                 {
-                    // A failed load is only logged, and the passed instance is still selected and
-                    // shown.
+                    // A failed load is logged and passed on; the selection and the view stay as
+                    // they were.
                     Console.WriteLine("Uma exceção oucorreu: "+e.Message);
+                    throw;
                 }
                 _SelectedData = data;
             }
@@ -225,7 +222,7 @@ namespace Controllers.DataControllers
 
         public override void SelectData(decimal id)
         {
-            SelectData(DataList.Find(c => c.CO_SEQ_EQUIPAMENTO.Equals(id)));
+            SelectData(DataList.Find(c => c.CO_SEQ_EQUIPAMENTO.Equals(id)) ?? db.TB_EQUIPAMENTO.Find(id));
 
         }
 
@@ -292,7 +289,9 @@ namespace Controllers.DataControllers
             }
             catch(Exception e)
             {
+                // A failed retirement is logged and passed on, so the caller knows nothing was saved.
                 Console.WriteLine(e.Message);
+                throw;
             }
         }
 

@@ -62,6 +62,7 @@ namespace Controllers.DataControllers
 
         public void NextData()
         {
+            if (DataList.Count == 0) return;
             _SelectedIndex++;
             if (_SelectedIndex >= DataList.Count)
                 _SelectedIndex = 0;
@@ -91,6 +92,7 @@ namespace Controllers.DataControllers
                 catch (Exception exception)
                 {
                     Console.WriteLine("Uma exceção oucorreu: " + exception.Message);
+                    throw;
                 }
                 this._SelectedData = data;
             }
@@ -99,7 +101,7 @@ namespace Controllers.DataControllers
 
         public override void SelectData(decimal id)
         {
-            SelectData(DataList.Find(c => c.CO_SEQ_OPERADOR.Equals(id)));
+            SelectData(DataList.Find(c => c.CO_SEQ_OPERADOR.Equals(id)) ?? ((GAEntities)db).TB_OPERADOR.Find(id));
         }
 
         public void ReloadData()

@@ -44,10 +44,8 @@ namespace Controllers.DataControllers
             
             try
             {
-                // Treats the active row with the highest key as the one just added. If no active
-                // row exists, First throws, the error is only logged, and SelectedData keeps its
-                // previous value.
-                SelectedData = db.Execute(db.TB_PERIMETRO.Where(x => x.ST_ATIVO == "1").OrderByDescending(x => x.CO_SEQ_PERIMETRO)).First();
+                // The row just added, with the key the database gave it, becomes the selection.
+                SelectedData = data;
             }
             catch (Exception ex)
             {
@@ -122,7 +120,8 @@ namespace Controllers.DataControllers
 
         public void NextData()
         {
-            // Wraps back to the first item after the last one. An empty list throws on the index.
+            // Wraps back to the first item after the last one. An empty list keeps the selection.
+            if (DataList.Count == 0) return;
             if (++_SelectedIndex >= DataList.Count())
                 _SelectedIndex = 0;
 
@@ -154,6 +153,7 @@ namespace Controllers.DataControllers
                 catch (Exception ex)
                 {
                     Console.WriteLine("Uma exceção oucorreu: " + ex.Message);
+                    throw;
                 }
 
                 _SelectedData = data;
@@ -163,8 +163,8 @@ namespace Controllers.DataControllers
         }
         public override void SelectData(decimal id)
         {
-            // Looks only in the results of the last search.
-            SelectData(_DataList.Find(c => c.CO_SEQ_PERIMETRO.Equals(id)));
+            // Looks in the results of the last search, then in the database.
+            SelectData(_DataList.Find(c => c.CO_SEQ_PERIMETRO.Equals(id)) ?? db.TB_PERIMETRO.Find(id));
         }
 
         public bool SearchText(TB_PERIMETRO data, String text)
@@ -202,7 +202,9 @@ namespace Controllers.DataControllers
             }
             catch (Exception ex)
             {
+                // A failed removal is logged and passed on, so the caller knows nothing was saved.
                 Console.WriteLine(ex.Message);
+                throw;
             }
         }
 

@@ -42,10 +42,12 @@ public class HelperTests
     }
 
     [Fact]
-    public void CJson_writes_each_property_quoted_and_escapes_its_text()
+    public void CJson_writes_json_that_a_json_parser_reads_back()
     {
-        var rows = new List<Row> { new Row { id = 1, text = "it's\r\na\\b" }, new Row { id = 2 } };
-        Assert.Equal("{rows:[{'id':'1','text':'it\"sa\\\\b'},{'id':'2','text':''}]}", new CJson().ToJsonString("rows", rows));
-        Assert.Equal("{rows:[]}", new CJson().ToJsonString("rows", new List<Row>()));
+        var rows = new List<Row> { new Row { id = 1, text = "it's \"x\"\r\na\\b" }, new Row { id = 2 } };
+        string json = new CJson().ToJsonString("rows", rows);
+        Assert.Equal("{\"rows\":[{\"id\":\"1\",\"text\":\"it's \\\"x\\\"\\r\\na\\\\b\"},{\"id\":\"2\",\"text\":\"\"}]}", json);
+        Assert.Equal(rows[0].text, (string)Newtonsoft.Json.Linq.JObject.Parse(json)["rows"][0]["text"]);
+        Assert.Equal("{\"rows\":[]}", new CJson().ToJsonString("rows", new List<Row>()));
     }
 }

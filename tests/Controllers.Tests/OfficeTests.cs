@@ -48,6 +48,7 @@ public class OfficeTests
         Assert.Equal(1, operators.GetData("C" + token, 10));
         Assert.Equal(2, operators.GetData("person " + token, 2));
         Assert.Empty(operators.DataList);
+        operators.NextData();
         Assert.Equal(2, operators.GetData("person " + token, 3));
         operators.NextData();
         operators.NextData();
@@ -88,6 +89,11 @@ public class OfficeTests
         Assert.Equal(1, companies.GetData("4444", 10));
         Assert.Equal(2, companies.GetData(token, 2));
         Assert.Empty(companies.DataList);
+        // With an empty list, stepping keeps the selection and an id is found in the database.
+        companies.NextData();
+        companies.SelectData(acme);
+        Assert.Equal("Tools", ((TB_EMPRESA)front.Shown).DS_EMPRESA);
+        Assert.False(companies.SearchText(new TB_EMPRESA { NO_EMPRESA = "Norte" }, "sul"));
         Assert.Equal(2, companies.GetData(token, 3));
         companies.NextData();
         companies.SelectData(acme);
@@ -101,18 +107,28 @@ public class OfficeTests
         string phone, mail, name;
         companies.GET_PHONE_AND_MAIL(boss, out phone, out mail, out name);
         Assert.Equal("99 boss@acme Boss " + token, phone + " " + mail + " " + name);
+        companies.GET_PHONE_AND_MAIL(-1, out phone, out mail, out name);
+        Assert.Equal("  ", phone + " " + mail + " " + name);
         decimal worker = Person("Worker " + token, p => { p.CO_EMPRESA = acme; });
         Db.Sql(@"INSERT INTO ""TB_DEPARTAMENTO"" (""NO_DEPARTAMENTO"", ""CO_EMPRESA"", ""ST_ATIVO"") VALUES ('D', {0}, '1')", acme);
         Assert.Equal(new[] { "Worker " + token }, companies.GET_EMPLOYEES());
 
+        // A company deleted meanwhile can't be selected: the failure reaches the caller, the view keeps its company.
+        decimal norte = companies.DataList.Single(c => c.CO_SEQ_EMPRESA != acme).CO_SEQ_EMPRESA;
+        Db.Sql(@"DELETE FROM ""TB_EMPRESA"" WHERE ""CO_SEQ_EMPRESA"" = {0}", norte);
+        Assert.ThrowsAny<Exception>(() => companies.SelectData(norte));
+        Assert.Same(companies.SelectedData, front.Shown);
+
         companies.RemoveSelectedData();
+        // A removed company is no longer edited, and the caller is told.
+        Assert.Throws<InvalidOperationException>(() => companies.UpdateData(new TB_EMPRESA { CO_SEQ_EMPRESA = acme, NO_EMPRESA = "x", ST_ATIVO = "1" }));
         using (var db = Db.Open())
         {
             Assert.Equal("0", db.TB_EMPRESA.Find(acme).ST_ATIVO);
             Assert.Null(db.TB_PESSOA.Find(worker).CO_EMPRESA);
             Assert.Equal("0", db.TB_DEPARTAMENTO.Single(d => d.CO_EMPRESA == acme).ST_ATIVO);
         }
-        Assert.Equal(1, companies.GetData(token, 3));
+        Assert.Equal(0, companies.GetData(token, 3));
     }
 
     [Fact]

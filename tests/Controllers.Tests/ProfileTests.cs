@@ -78,6 +78,9 @@ public class ProfileTests
 
         Assert.Equal(2, profiles.GetData(token, 2));
         Assert.Empty(profiles.DataList);
+        profiles.NextData();
+        profiles.SelectData(admin);
+        Assert.Equal("Administrator " + token, ((TB_PERFIL)front.Shown).NO_PERFIL);
         Assert.Equal(2, profiles.GetData(token, 3));
         profiles.NextData();
         profiles.SelectData(admin);

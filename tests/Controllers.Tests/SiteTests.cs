@@ -20,8 +20,11 @@ public class SiteTests
         Front front = Start();
         var places = front.Get<PlacesController>();
         string token = Unique.Token();
+        // Another program's place, with a key above those the database gives: the place added is still the one selected.
+        Db.Sql(@"INSERT INTO ""TB_LOCALIDADE"" (""CO_SEQ_LOCALIDADE"", ""NO_LOCALIDADE"", ""ST_ATIVO"") VALUES ({0}, {1}, '1')", DateTime.Now.Ticks, Unique.Name("Imported"));
         places.AddData(new TB_LOCALIDADE { NO_LOCALIDADE = "Hall " + token });
         decimal hall = places.SelectedData.CO_SEQ_LOCALIDADE;
+        Assert.Equal("Hall " + token, places.SelectedData.NO_LOCALIDADE);
         places.AddData(new TB_LOCALIDADE { NO_LOCALIDADE = "Room " + token, CO_LOCALIDADE_PAI = hall });
         decimal room = places.SelectedData.CO_SEQ_LOCALIDADE;
         places.UpdateData(new TB_LOCALIDADE { CO_SEQ_LOCALIDADE = hall, NO_LOCALIDADE = "Hall " + token, DS_LOCALIDADE = "Main entrance", ST_ATIVO = "1", CO_PERIMETRO = 3 });

@@ -30,18 +30,24 @@ public class WebHandlerTests
         userinfo stored = (userinfo)Result(users.FindById_userinfo(id)).Data;
         Assert.NotNull(stored.logintime);
         Assert.NotNull(stored.createtime);
+        // No password hash is handed to the browser.
+        Assert.Null(stored.password);
+        Assert.Null(Data<IList<userinfo>>(users.FindAll_userinfo()).Single(u => u.userid == id).password);
         Assert.False(Result(users.FindById_userinfo("no " + id)).Result);
         Assert.Contains(Data<IList<userinfo>>(users.FindAll_userinfo()), u => u.userid == id);
         Assert.Equal("Ana", Data<IList<userinfo>>(users.FindCurrentUser_userinfo()).Single().username);
+        Assert.Null(Data<IList<userinfo>>(users.FindCurrentUser_userinfo()).Single().password);
 
         // The old password is checked before the new one is stored.
         Assert.False(Result(users.ChangePwd_userinfo("654321", "abc")).Result);
         Assert.True(Result(users.ChangePwd_userinfo("123456", " abc ")).Result);
         Assert.True(Result(users.Login(id, "abc")).Result);
 
-        // Values the browser leaves out stay as they are.
+        // Values the browser leaves out stay as they are, and the session keeps the login id.
         Assert.True(Result(users.Update_userinfo("{\"userid\":\"" + id + "\",\"username\":\"Ana Maria\"}")).Result);
-        Assert.Equal("Ana Maria", web.Session["username"]);
+        Assert.Equal(id, web.Session["username"]);
+        Assert.Equal("Ana Maria", Data<IList<userinfo>>(users.FindCurrentUser_userinfo()).Single().username);
+        Assert.True(Result(users.ChangePwd_userinfo("abc", "abc")).Result);
         Assert.True(Result(users.Login(id, "abc")).Result);
 
         Assert.True(Result(users.Logout()).Result);
@@ -129,10 +135,13 @@ public class WebHandlerTests
         Assert.Equal("editor", listed[0].newsowner);
 
         string page = ((ContentResult)news.FindAllByPage_newsinfo("1", "1", "[\"newstitle\",\"nothing\"]", token.ToUpper())).Content;
-        Assert.StartsWith("{totalCount:3,data:[{'newsid':'" + listed[1].newsid + "','newstitle':'T2 " + token + "'", page);
-        Assert.Contains("'newscontent':'<b>2%_</b>'", page);
-        Assert.StartsWith("{totalCount:1,data:[", ((ContentResult)news.FindAllByPage_newsinfo("0", "10", "newscontent", "1%_")).Content);
-        Assert.StartsWith("{totalCount:0,data:[]}", ((ContentResult)news.FindAllByPage_newsinfo("0", "10", "newsowner;drop", token)).Content);
+        Newtonsoft.Json.Linq.JObject parsed = Newtonsoft.Json.Linq.JObject.Parse(page);
+        Assert.Equal(3, (int)parsed["totalCount"]);
+        Assert.Equal(listed[1].newsid.ToString(), (string)parsed["data"].Single()["newsid"]);
+        Assert.Equal("T2 " + token, (string)parsed["data"][0]["newstitle"]);
+        Assert.Equal("<b>2%_</b>", (string)parsed["data"][0]["newscontent"]);
+        Assert.StartsWith("{\"totalCount\":1,\"data\":[", ((ContentResult)news.FindAllByPage_newsinfo("0", "10", "newscontent", "1%_")).Content);
+        Assert.Equal("{\"totalCount\":0,\"data\":[]}", ((ContentResult)news.FindAllByPage_newsinfo("0", "10", "newsowner;drop", token)).Content);
 
         Assert.True(Result(news.Update_newsinfo("{\"newsid\":" + listed[0].newsid + ",\"newscontent\":\"|[|i|]|x\"}")).Result);
         Assert.Equal("<i>x", Data<IList<newsInfo>>(news.FindNewsinfoByClassify("c" + token))[0].newscontent);
