@@ -59,15 +59,8 @@ namespace Controllers.DataControllers
             data.ST_ATIVO = "1";
             db.TB_EQUIPAMENTO.Add(data);
             db.SaveChanges();
-            try
-            {
-                // The device just added, with the key the database gave it, becomes the selection.
-                SelectedData = data;
-            }
-            catch (Exception e)
-            {
-                Console.WriteLine(e.Message);
-            }
+            // The device just added, with the key the database gave it, becomes the selection.
+            SelectedData = data;
 
 
         }

@@ -42,15 +42,8 @@ namespace Controllers.DataControllers
             db.TB_PERIMETRO.Add(data);
             db.SaveChanges();
             
-            try
-            {
-                // The row just added, with the key the database gave it, becomes the selection.
-                SelectedData = data;
-            }
-            catch (Exception ex)
-            {
-                Console.WriteLine(ex.Message);
-            }
+            // The row just added, with the key the database gave it, becomes the selection.
+            SelectedData = data;
 
         }
 

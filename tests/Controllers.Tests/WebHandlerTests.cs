@@ -35,8 +35,9 @@ public class WebHandlerTests
         Assert.Null(Data<IList<userinfo>>(users.FindAll_userinfo()).Single(u => u.userid == id).password);
         Assert.False(Result(users.FindById_userinfo("no " + id)).Result);
         Assert.Contains(Data<IList<userinfo>>(users.FindAll_userinfo()), u => u.userid == id);
-        Assert.Equal("Ana", Data<IList<userinfo>>(users.FindCurrentUser_userinfo()).Single().username);
-        Assert.Null(Data<IList<userinfo>>(users.FindCurrentUser_userinfo()).Single().password);
+        userinfo current = Data<IList<userinfo>>(users.FindCurrentUser_userinfo()).Single();
+        Assert.Equal("Ana", current.username);
+        Assert.Null(current.password);
 
         // The old password is checked before the new one is stored.
         Assert.False(Result(users.ChangePwd_userinfo("654321", "abc")).Result);
